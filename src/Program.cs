@@ -22,7 +22,7 @@ namespace UlpianoBootstrap
             try
             {
                 string name = Path.GetFileName(
-                    System.Reflection.Assembly.GetEntryAssembly().Location);
+                    Assembly.GetEntryAssembly().Location);
                 if (name.StartsWith("Uninstall", StringComparison.OrdinalIgnoreCase))
                     uninstall = true;
             }
