@@ -61,9 +61,8 @@ namespace UlpianoBootstrap
         {
             try
             {
-                var id = WindowsIdentity.GetCurrent();
-                var p = new WindowsPrincipal(id);
-                return p.IsInRole(WindowsBuiltInRole.Administrator);
+                return new WindowsPrincipal(WindowsIdentity.GetCurrent())
+                    .IsInRole(WindowsBuiltInRole.Administrator);
             }
             catch { return false; }
         }
